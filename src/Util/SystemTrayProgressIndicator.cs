@@ -1,0 +1,46 @@
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Media.Animation;
+using Microsoft.Phone.Shell;
+using System.Text;
+
+namespace DorviDor.Util
+{
+    public class SystemTrayProgressIndicator
+    {
+        private ProgressIndicator progressIndicator;
+        private double opacity;
+        public SystemTrayProgressIndicator()
+        {
+            opacity = SystemTray.Opacity;
+            progressIndicator = new ProgressIndicator();
+            SystemTray.ProgressIndicator = progressIndicator;
+            progressIndicator.Text = GetText("加载中");
+            progressIndicator.IsIndeterminate = true;
+        }
+
+        /// <summary>
+        /// 是否显示
+        /// </summary>
+        public void IsVisible(bool isVisible)
+        {
+            SystemTray.Opacity = isVisible ? 0.2 : opacity;
+            SystemTray.IsVisible = isVisible;
+            progressIndicator.IsVisible = isVisible;
+        }
+
+        private string GetText(string text)
+        {
+            StringBuilder stringBuilder = new StringBuilder("                                        ");
+            int c = text.Length;
+            for (int i = 0; i < c; i++)
+            {
+                stringBuilder.Length = i != 2 ? stringBuilder.Length - 2 : stringBuilder.Length - 1;
+            }
+            stringBuilder.Append(text);
+            return stringBuilder.ToString();
+        }
+    }
+}
