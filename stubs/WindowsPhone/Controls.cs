@@ -138,9 +138,14 @@ namespace System.Windows.Controls
     public class ItemsControl : Control
     {
         private IEnumerable itemsSource;
+        private DataTemplate itemTemplate;
         internal List<UIElement> Containers = new List<UIElement>();
         internal List<object> Items => itemsSource == null ? new List<object>() : itemsSource.Cast<object>().ToList();
-        public DataTemplate ItemTemplate { get; set; }
+        public DataTemplate ItemTemplate
+        {
+            get => itemTemplate;
+            set { itemTemplate = value; Refresh(null, null); }
+        }
 
         public IEnumerable ItemsSource
         {

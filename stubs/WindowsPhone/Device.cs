@@ -107,7 +107,8 @@ namespace Microsoft.Phone.Host
                     break;
                 case "appbar":
                 case "menu":
-                    var items = (words[0] == "appbar" ? Page.ApplicationBar.Buttons : Page.ApplicationBar.MenuItems).Cast<ApplicationBarMenuItem>().ToList();
+                    ApplicationBar appBar = Page.ApplicationBar ?? throw new ArgumentException("页面没有应用栏");
+                    var items = (words[0] == "appbar" ? appBar.Buttons : appBar.MenuItems).Cast<ApplicationBarMenuItem>().ToList();
                     (int.TryParse(arg, out int i) ? items[i] : items.First(m => m.Text == arg)).RaiseClick();
                     break;
                 case "back":
