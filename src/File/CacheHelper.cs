@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Security.Cryptography;
+using System.Text;
 using DorviDor.Util;
 using Newtonsoft.Json;
 
@@ -25,9 +27,9 @@ namespace DorviDor.File
             // The cache key is the full request URL, so the same parameters in a different
             // dictionary order give a different file.
             uri = uri + "?" + AppUtil.GetEntryString(paramDictionary);
-            // string.GetHashCode is used as the file name: two different URLs that hash alike
-            // share one file, and the hash is not guaranteed to stay the same across runtimes.
-            cachePath = "/Cache/" + uri.GetHashCode();
+            // The file name is the SHA-1 of the URL, which stays the same from one start to the
+            // next (string.GetHashCode does not).
+            cachePath = "/Cache/" + BitConverter.ToString(SHA1.Create().ComputeHash(Encoding.UTF8.GetBytes(uri))).Replace("-", "");
             CreateDirectory();
         }
 
