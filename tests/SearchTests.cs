@@ -14,6 +14,7 @@ namespace DorviDor.Tests
                 "type DrugName/txtSelectKey 阿", "wait 2", "type DrugName/txtSelectKey aspl", "wait 2",
                 "type DrugName/txtSelectKey 卡托普利", "key DrugName/txtSelectKey Enter", "select DrugName/listBox 0"));
             Assert.Contains("*[DrugName/txtSelectKey] 阿\n适应症搜索", output);
+            Assert.Contains("> wait 2\n[托盘] 加载中\n==== MainPage ====", output);
             Assert.Contains("*[DrugName/txtSelectKey] aspl\n  [0] 阿司匹林\n适应症搜索", output);
             Assert.Contains("[DrugName/txtSelectKey] 卡托普利\n  [0] 卡托普利\n适应症搜索", output);
             Assert.StartsWith("==== DrugInfo ====\n卡托普利", Phone.Last(output));

@@ -128,9 +128,20 @@ namespace Microsoft.Phone.Shell
 
     public class ProgressIndicator
     {
+        private bool isVisible;
         public string Text { get; set; }
         public bool IsIndeterminate { get; set; }
-        public bool IsVisible { get; set; }
+        /// <summary>The device prints the tray when the indicator comes on.</summary>
+        public bool IsVisible
+        {
+            get => isVisible;
+            set
+            {
+                if (value && !isVisible)
+                    Console.WriteLine("[托盘] " + Text.Trim());
+                isVisible = value;
+            }
+        }
     }
 
     public static class SystemTray
