@@ -183,7 +183,7 @@ namespace System.Windows.Controls
         /// <summary>Like the phone's, a ListBox holds a ScrollViewer with its two scroll bars.</summary>
         public ListBox() { TemplateRoot = new ScrollViewer { Content = new ItemsPresenter { Owner = this } }; }
 
-        public object SelectedItem => selectedIndex >= 0 && selectedIndex < Items.Count ? Items[selectedIndex] : null;
+        public object SelectedItem => selectedIndex >= 0 ? Items.ElementAtOrDefault(selectedIndex) : null;
 
         public int SelectedIndex
         {

@@ -86,11 +86,12 @@ namespace Microsoft.Phone.Host
                     (Tree(Page).OfType<ButtonBase>().FirstOrDefault(b => Equals(b.Content, arg)) ?? (ButtonBase)Find(arg)).OnClick();
                     break;
                 case "type":
-                    if (Find(arg) is PasswordBox password)
+                    Control box = (Control)Find(arg);
+                    if (box is PasswordBox password)
                         password.Password = rest;
                     else
-                        ((TextBox)Find(arg)).Text = rest;
-                    ((Control)Find(arg)).Focus();
+                        ((TextBox)box).Text = rest;
+                    box.Focus();
                     break;
                 case "key":
                     ((UIElement)Find(arg)).RaiseKeyDown(Enum.Parse<Key>(rest));
@@ -187,7 +188,7 @@ namespace Microsoft.Phone.Host
                     lines.Add(focus + "[" + name + "] " + (t.Text == "" && t is PhoneTextBox h ? "(" + h.Hint + ")" : t.Text));
                     return;
                 case ButtonBase b:
-                    lines.Add(focus + "<" + (name == path ? b.Content : name + "> " + b.Content) + (name == path ? ">" : ""));
+                    lines.Add(focus + (name == path ? "<" + b.Content + ">" : "<" + name + "> " + b.Content));
                     return;
                 case ProgressBar:
                     lines.Add("[进度条]");
