@@ -1,9 +1,11 @@
 // Stand-in for the app's two servers, auth.medref.example (login, logout) and
 // drugs.medref.example (everything else): a small working replacement that serves the app from
 // its own data file (data.json, or --data PATH) on 127.0.0.1. A login's token is signed with the
-// data file's secret, so it outlasts a restart; logouts, favourites and ratings are kept while it runs. Replies are the JSON the app reads; an error is {"error": code, "message": text}.
+// data file's secret, so it outlasts a restart; logouts, favourites and ratings are kept while it runs, or, with
+// --state PATH, in that file, so that they outlast a restart too. Replies are the JSON the app reads; an error is {"error": code, "message": text}.
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using DorviDor.Util;
 
@@ -17,9 +19,17 @@ JsonNode data = JsonNode.Parse(File.ReadAllText(builder.Configuration["data"] ??
 JsonArray drugs = data["drugs"].AsArray();
 JsonArray categories = data["categories"].AsArray();
 Security security = new Security((string)data["masterPassword"]);
-var revoked = new HashSet<string>();
-var favourites = new Dictionary<string, string>();
-var ratings = new Dictionary<int, Dictionary<string, int>>();
+string statePath = builder.Configuration["state"];
+State state = statePath != null && File.Exists(statePath) ? JsonSerializer.Deserialize<State>(File.ReadAllText(statePath)) : new State();
+var revoked = state.Revoked;
+var favourites = state.Favourites;
+var ratings = state.Ratings;
+
+void Save()
+{
+    if (statePath != null)
+        File.WriteAllText(statePath, JsonSerializer.Serialize(state));
+}
 
 string Sign(string text) => Convert.ToHexString(HMACSHA256.HashData(Encoding.UTF8.GetBytes((string)data["secret"]), Encoding.UTF8.GetBytes(text)));
 
@@ -111,6 +121,7 @@ Api("/api/login/logout", p =>
 {
     User(p);
     revoked.Add(p["token"]);
+    Save();
     return new { success = true };
 });
 
@@ -166,6 +177,7 @@ Api("/api/collect-drug", p =>
     if (p.TryGetValue("ids", out string ids))
     {
         favourites[name] = ids;
+        Save();
         return new { success = true };
     }
     return new { data = favourites.GetValueOrDefault(name, "").Split(',', StringSplitOptions.RemoveEmptyEntries) };
@@ -196,10 +208,19 @@ Api("/api/set-rate", p =>
     if (r.ContainsKey(name))
         throw new ApiError(107, "已评过分");
     r[name] = rate;
+    Save();
     return new { success = true, data = Rate(d, name) };
 });
 
 app.Run();
+
+/// <summary>What the server keeps of its users: revoked tokens, favourites by user, ratings by drug and user.</summary>
+class State
+{
+    public HashSet<string> Revoked { get; set; } = new HashSet<string>();
+    public Dictionary<string, string> Favourites { get; set; } = new Dictionary<string, string>();
+    public Dictionary<int, Dictionary<string, int>> Ratings { get; set; } = new Dictionary<int, Dictionary<string, int>>();
+}
 
 class ApiError(int code, string message) : Exception(message)
 {
