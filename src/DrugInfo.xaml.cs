@@ -309,8 +309,8 @@ namespace DorviDor
                 {
                     progressBar.Visibility = Visibility.Visible;
                     gridDrugMark.Visibility = Visibility.Collapsed;
-                    // A new handler is added on each confirmed submit, so a second submit after a
-                    // failure gets its result handled twice.
+                    // Removed first, so a second submit after a failure is handled once.
+                    drugRateList.SetDrugRateResonse -= new ListClass.DrugRateList.SetDrugRateResonseDelegate(drugRateList_SetDrugRateResonse);
                     drugRateList.SetDrugRateResonse += new ListClass.DrugRateList.SetDrugRateResonseDelegate(drugRateList_SetDrugRateResonse);
                     // drugRateList exists only in brief mode, which is the only mode where the
                     // rating button appears.

@@ -55,6 +55,15 @@ namespace DorviDor.Tests
         }
 
         [Fact]
+        public void ARatingTheServerRefusesIsReported()
+        {
+            string output = Phone.Run(Phone.NewHome(), Phone.Answering("/api/set-rate", "{\"success\":false}"),
+                Open("ASPL", "appbar 药品评分", "tap starMark/star4", "tap 确定", "OK", "OK"));
+            Assert.Contains("[对话框] 评分失败", output);
+            Assert.Contains("[appbar 1] 药品评分", Phone.Last(output));
+        }
+
+        [Fact]
         public void OnlyAnIdentifiedPhysicianMayRate()
         {
             Phone.Run(Phone.NewHome(), Phone.Server, Open("DYXAJF", "appbar 药品评分", "tap starMark/star2", "tap 确定", "OK"));

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
 using System.Linq;
@@ -28,6 +29,35 @@ namespace DorviDor.Tests
         }));
         /// <summary>Nothing listens there: the server is down.</summary>
         public const string Down = "http://127.0.0.1:9";
+
+        /// <summary>A server that gives its own reply for one path and hands every other request on to the server stand-in.</summary>
+        public static string Answering(string path, string reply)
+        {
+            int port = FreePort();
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            new Thread(() =>
+            {
+                using HttpClient client = new HttpClient();
+                while (true)
+                {
+                    HttpListenerContext c = listener.GetContext();
+                    byte[] body = Encoding.UTF8.GetBytes(reply);
+                    if (c.Request.Url.AbsolutePath != path)
+                    {
+                        HttpRequestMessage request = new HttpRequestMessage(new HttpMethod(c.Request.HttpMethod), Server + c.Request.Url.PathAndQuery);
+                        request.Content = new StreamContent(c.Request.InputStream);
+                        if (c.Request.ContentType != null)
+                            request.Content.Headers.TryAddWithoutValidation("Content-Type", c.Request.ContentType);
+                        body = client.Send(request).Content.ReadAsByteArrayAsync().Result;
+                    }
+                    c.Response.OutputStream.Write(body);
+                    c.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+            return "http://127.0.0.1:" + port;
+        }
 
         public static string[] Login(string user, params string[] more) =>
             new[] { "type txtUserName " + user, "type pbPassword 123456", "tap btnLogin" }.Concat(more).ToArray();
@@ -67,10 +97,7 @@ namespace DorviDor.Tests
                 File.WriteAllText(path, data.ToJsonString());
                 args = " --data " + path;
             }
-            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
+            int port = FreePort();
             Process server = Process.Start(new ProcessStartInfo("dotnet", "\"" + Output("stubs/Server", "Server") + "\" --urls http://127.0.0.1:" + port + args));
             AppDomain.CurrentDomain.ProcessExit += (s, e) => server.Kill();
             for (DateTime end = DateTime.Now.AddSeconds(30); ; Thread.Sleep(100))
@@ -84,6 +111,15 @@ namespace DorviDor.Tests
                 {
                 }
             }
+        }
+
+        static int FreePort()
+        {
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            return port;
         }
 
         static string Output(string project, string name) => Path.Combine(Root, project, "bin", Configuration, "net10.0", name + ".dll");

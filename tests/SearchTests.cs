@@ -21,6 +21,18 @@ namespace DorviDor.Tests
         }
 
         [Fact]
+        public void ABodyThatIsNotTheServersJsonIsShownAsTheServerFailing()
+        {
+            foreach (string reply in new[] { "<html><body>502 Bad Gateway</body></html>", "{\"error\":\"busy\",\"message\":\"稍后\"}" })
+            {
+                string output = Phone.Run(Phone.NewHome(), Phone.Answering("/api/search-drugs", reply), Phone.Login("doctor", "Cancel",
+                    "type DrugName/txtSelectKey ASPL", "key DrugName/txtSelectKey Enter", "OK"));
+                Assert.Contains("[对话框] 服务器暂时无法访问，请稍后再试。", output);
+                Assert.DoesNotContain("[托盘]", Phone.Last(output));
+            }
+        }
+
+        [Fact]
         public void TooLongTextIsNotSearched()
         {
             string output = Phone.Run(Phone.NewHome(), Phone.Server, Phone.Login("doctor", "Cancel",
@@ -53,6 +65,13 @@ namespace DorviDor.Tests
             Assert.Contains("==== CategoryFormItem ====\n抗高血压药\n  [0] 卡托普利", output);
             Assert.Contains("  [24] 吲达帕胺\n", output);
             Assert.StartsWith("==== DrugInfo ====\n吲达帕胺", Phone.Last(output));
+        }
+
+        [Fact]
+        public void ACategoryWithNoEntriesListsItsDrugs()
+        {
+            string output = Phone.Run(Phone.NewHome(), Phone.Answering("/api/get-category", "{\"data\":[]}"), Phone.Login("doctor", "Cancel", "tap hlbCategory"));
+            Assert.StartsWith("==== CategoryFormItem ====\n药品分类\n  [0] 阿司匹林\n  [1] 布洛芬", Phone.Last(output));
         }
 
         [Fact]

@@ -17,9 +17,9 @@ namespace DorviDor.File
 
         string cachePath;
         /// <summary>
-        /// Every instance opens its own handle to the app's isolated storage.
+        /// One handle to the app's isolated storage, shared by every instance.
         /// </summary>
-        IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication();
+        static IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication();
         int cacheLive = 1; //缓存时间，为一天
 
         public CacheHelper(string uri, Dictionary<string, string> paramDictionary)

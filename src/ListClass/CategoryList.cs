@@ -67,8 +67,11 @@ namespace DorviDor.ListClass
             if (Success)
             {
                 categoryList = GetListOfCategoryItem(e.Json["data"] as JArray);
-                categoryListOfFirstChild = GetListOfCategoryItem(e.Json["data"].First["child"] as JArray);
-                containChild = (bool)e.Json["data"].First["containChild"];
+                // An empty data array has no first entry: no children, so the category's drugs are
+                // listed.
+                JToken first = e.Json["data"].First;
+                categoryListOfFirstChild = GetListOfCategoryItem(first == null ? null : first["child"] as JArray);
+                containChild = first != null && (bool)first["containChild"];
                 OnResponse(categoryList, categoryListOfFirstChild, containChild, Success);
             }
         }
@@ -94,7 +97,7 @@ namespace DorviDor.ListClass
                         item.Child = (JArray)outToken;
 
                     item.ShowName = item.CnName;
-                    item.uri = String.Format("/CategoryFormItem.xaml?ID={0}&ShowName={1}", item.ID, item.CnName);
+                    item.uri = String.Format("/CategoryFormItem.xaml?ID={0}&ShowName={1}", item.ID, Uri.EscapeDataString(item.CnName));
                     list.Add(item);
                 }
             }

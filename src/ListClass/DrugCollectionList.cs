@@ -54,7 +54,7 @@ namespace DorviDor.ListClass
             item.ID = id;
             item.CnName = name;
             item.ShowName = name;
-            item.uri = string.Format("/DrugInfo.xaml?Type=brief&ID={0}&ShowName={1}", id, name);
+            item.uri = string.Format("/DrugInfo.xaml?Type=brief&ID={0}&ShowName={1}", id, Uri.EscapeDataString(name));
             Collection.Add(item);
         }
 

@@ -148,7 +148,7 @@ namespace DorviDor.ListClass
                         item.EngName = (string)jo["engName"];
 
                         item.ShowName = item.CnName;
-                        item.uri = String.Format("/DrugInfo.xaml?Type=detail&ID={0}&ShowName={1}&ScrollName={2}", drugID, cnName, item.ShowName);
+                        item.uri = String.Format("/DrugInfo.xaml?Type=detail&ID={0}&ShowName={1}&ScrollName={2}", drugID, Uri.EscapeDataString(cnName ?? ""), item.ShowName);
 
                         if (item.ShowName == "是否OTC")
                         {

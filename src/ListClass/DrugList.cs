@@ -92,9 +92,7 @@ namespace DorviDor.ListClass
                     item.EngName = (string)obj["engName"];
                     item.CommonName = (string)obj["commonName"];
                     item.ShowName = (string)obj["showName"];
-                    // ShowName goes into the query string without encoding, so a name containing
-                    // "&" or "=" would split the query.
-                    item.uri = string.Format("/DrugInfo.xaml?Type=brief&ID={0}&ShowName={1}", item.ID, item.ShowName);
+                    item.uri = string.Format("/DrugInfo.xaml?Type=brief&ID={0}&ShowName={1}", item.ID, Uri.EscapeDataString(item.ShowName));
 
                     drugItems.Add(item);
                 }       

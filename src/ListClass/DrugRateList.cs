@@ -126,6 +126,12 @@ namespace DorviDor.ListClass
         {
             base.NoCache_Success(sender, e);
             bool success = (bool)e.Json["success"];
+            // A refusal may come without a data object.
+            if (!success)
+            {
+                OnSetDrugRateResonse(false, ID, 0, null);
+                return;
+            }
             int id = (int)e.Json["data"]["id"];
             float rate = (float)e.Json["data"]["rate"];
 

@@ -163,7 +163,9 @@ namespace DorviDor.UserControls
             // message.
             if (txtSelectKey.Text.Length > 1 && txtSelectKey.Text.Length < 18)
             {
-                ToggleMainPageLoading();
+                // A request still pending keeps the loading state on; the handlers below drop its reply.
+                if (!isLoading)
+                    ToggleMainPageLoading();
                 // A new search replaces the old results, and the old DrugList is then left behind.
                 listSource.Clear();
                 if (KeyType == KeyTypes.DrugName)
@@ -196,6 +198,8 @@ namespace DorviDor.UserControls
         {
             this.Dispatcher.BeginInvoke(() =>
             {
+                if (sender != drugList)
+                    return;
                 ToggleMainPageLoading();
                 ErrorMessageHelper.Solution4Error(e.ErrorID);
             });
@@ -208,6 +212,9 @@ namespace DorviDor.UserControls
         {
             this.Dispatcher.BeginInvoke(() =>
             {
+                //已被新的搜索替换的列表的结果不再显示
+                if (sender != drugList)
+                    return;
                 foreach (DrugItem item in e.DrugList)
                 {
                     listSource.Add(item);

@@ -60,11 +60,22 @@ namespace DorviDor.Util
         {
             if (jsonString != null && jsonString != "")
             {
-                JObject json = JObject.Parse(jsonString);
+                JObject json;
+                try
+                {
+                    json = JObject.Parse(jsonString);
+                }
+                catch (JsonReaderException)
+                {
+                    //返回的不是json对象
+                    OnError(-201, "服务器挂了");
+                    return;
+                }
                 JToken outToken;
+                int errorID;
                 if (json.TryGetValue("error", out outToken))
                 {
-                    OnError((int)outToken, (string)json["message"]);
+                    OnError(int.TryParse(outToken.ToString(), out errorID) ? errorID : -201, (string)json["message"]);
                 }
                 else
                 {
