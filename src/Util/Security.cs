@@ -34,10 +34,10 @@ namespace DorviDor.Util
             string text = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(value));
             int startIndex = 0;
             int index = 0;
-            int count1 = text.Length / key.Length;
-            int count2 = text.Length % key.Length;
+            int blockCount = text.Length / key.Length;
+            int remainder = text.Length % key.Length;
             System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
-            for (int i = 0; i < count1; i++)
+            for (int i = 0; i < blockCount; i++)
             {
                 stringBuilder.Append(text.Substring(startIndex, index));
                 stringBuilder.Append(key.Substring(index, 1));
@@ -46,13 +46,13 @@ namespace DorviDor.Util
                 index = (i + 1) % key.Length;
             }
 
-            if (count2 != 0)
+            if (remainder != 0)
             {
-                if (index > count2)
-                    index = count2;
+                if (index > remainder)
+                    index = remainder;
                 stringBuilder.Append(text.Substring(startIndex, index));
                 stringBuilder.Append(key.Substring(index, 1));
-                stringBuilder.Append(text.Substring(startIndex + index, count2 - index));
+                stringBuilder.Append(text.Substring(startIndex + index, remainder - index));
             }
             return stringBuilder.ToString();
         }
@@ -63,26 +63,26 @@ namespace DorviDor.Util
         /// <param name="cipher">要解密的值</param>
         public string Decrypt(string cipher)
         {
-            int count1 = key.Length + 1;
+            int blockLength = key.Length + 1;
             int startIndex = 0;
             int index = 0;
-            int count2 = cipher.Length / count1;
-            int count3 = cipher.Length % count1;
+            int blockCount = cipher.Length / blockLength;
+            int remainder = cipher.Length % blockLength;
             System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder();
-            for (int i = 0; i < count2; i++)
+            for (int i = 0; i < blockCount; i++)
             {
                 stringBuilder.Append(cipher.Substring(startIndex, index));
-                stringBuilder.Append(cipher.Substring(startIndex + index + 1, count1 - index - 1));
-                startIndex = count1 * (i + 1);
+                stringBuilder.Append(cipher.Substring(startIndex + index + 1, blockLength - index - 1));
+                startIndex = blockLength * (i + 1);
                 index = (i + 1) % key.Length;
             }
 
-            if (count3 != 0)
+            if (remainder != 0)
             {
-                if (index >= count3)
-                    index = count3 - 1;
+                if (index >= remainder)
+                    index = remainder - 1;
                 stringBuilder.Append(cipher.Substring(startIndex, index));
-                stringBuilder.Append(cipher.Substring(startIndex + index + 1, count3 - index - 1));
+                stringBuilder.Append(cipher.Substring(startIndex + index + 1, remainder - index - 1));
             }
             byte[] bytes = Convert.FromBase64String(stringBuilder.ToString());
             string text = System.Text.Encoding.UTF8.GetString(bytes, 0, bytes.Length);
