@@ -218,18 +218,18 @@ namespace DorviDor
             // The offset counts items until the match, e.g. a match at the fourth item gives 3;
             // this is an item count, not pixels.
             double i = 0;
-            bool isExit = false;
+            bool isExist = false;
             foreach (DrugInfoItem item in e.DrugInfoList)
             {
                 //简介中药品名和指定的名字相同 则垂直偏移
                 if (item.CnName == scrollName)
                 {
-                    isExit = true;
+                    isExist = true;
                     break;
                 }
                 i++;
             }
-            if (isExit == true)
+            if (isExist)
             {
                 // The ScrollViewer is found in the visual tree; if none exists this returns null
                 // and the next line throws.
@@ -270,8 +270,7 @@ namespace DorviDor
         }
         private void SetIconButton()
         {
-            bool b = DrugCollectionList.GetIsCollection(ID);
-            if (b)
+            if (DrugCollectionList.GetIsCollection(ID))
             {
                 ibtnCollection.Text = "取消收藏";
                 ibtnCollection.IconUri = new Uri("/Imgs/appbar.deletecollect.png", UriKind.Relative);

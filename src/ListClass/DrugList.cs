@@ -71,7 +71,7 @@ namespace DorviDor.ListClass
 
                 // With Count 45 and total 40 there is another page; once total reaches 45
                 // HasNextPage turns false.
-                HasNextPage = (Count > total) ? true : false;
+                HasNextPage = Count > total;
                 OnResponse(drugList, Count, Success, HasNextPage);
             }
         }

@@ -17,10 +17,8 @@ namespace DorviDor.Util
             // If the message box cannot be shown, the answer is treated as Cancel.
             try
             {
-                bool result;
-                result = (MessageBox.Show(text, caption, MessageBoxButton.OKCancel)
-                    == MessageBoxResult.OK);
-                return result;
+                return MessageBox.Show(text, caption, MessageBoxButton.OKCancel)
+                    == MessageBoxResult.OK;
             }
             catch
             {
@@ -50,7 +48,7 @@ namespace DorviDor.Util
                     }
                     else
                     {
-                        returnElement = FindElementRecursive(System.Windows.Media.VisualTreeHelper.GetChild(parent, i) as FrameworkElement, targetType);
+                        returnElement = FindElementRecursive(child as FrameworkElement, targetType);
                         if (returnElement != null)
                             return returnElement;
                     }

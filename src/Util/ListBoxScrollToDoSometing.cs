@@ -47,15 +47,8 @@ namespace DorviDor.Util
         private void verticalScrollBar_ValueChanged(object sender, RoutedEventArgs e)
         {
             ScrollBar scrollBar = (ScrollBar)sender;
-            object value = scrollBar.GetValue(RangeBase.ValueProperty);
-            object maximum = scrollBar.GetValue(RangeBase.MaximumProperty);
-            if (value != null && maximum != null)
-            {
-                double v = (double)value;
-                double m = (double)maximum - 1;
-                if (v >= m)
-                    OnVertical();
-            }
+            if (scrollBar.Value >= scrollBar.Maximum - 1)
+                OnVertical();
         }
 
         public static List<T> GetVisualChildCollection<T>(object parent) where T : UIElement

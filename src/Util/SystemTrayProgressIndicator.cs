@@ -34,10 +34,9 @@ namespace DorviDor.Util
         private string GetText(string text)
         {
             StringBuilder stringBuilder = new StringBuilder("                                        ");
-            int c = text.Length;
-            for (int i = 0; i < c; i++)
+            for (int i = 0; i < text.Length; i++)
             {
-                stringBuilder.Length = i != 2 ? stringBuilder.Length - 2 : stringBuilder.Length - 1;
+                stringBuilder.Length -= i != 2 ? 2 : 1;
             }
             stringBuilder.Append(text);
             return stringBuilder.ToString();
