@@ -9,12 +9,11 @@ using Newtonsoft.Json;
 
 namespace DorviDor.File
 {
+    /// <summary>
+    /// 此类中涉及到数据的所有操作，调用者只需关注HasCache,LoadCache和SaveCache三个方法即可。
+    /// </summary>
     public class CacheHelper
     {
-        /// <summary>
-        /// 此类中涉及到数据的所有操作，调用者只需关注HasCache,LoadCache和SaveCache三个方法即可。
-        /// </summary>
-
         string cachePath;
         /// <summary>
         /// One handle to the app's isolated storage, shared by every instance.
