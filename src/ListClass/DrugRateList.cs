@@ -137,7 +137,7 @@ namespace DorviDor.ListClass
 
             DrugInfoItem rateItem = NewRateItem(rate);
 
-            if (success && cacheHelper != null)
+            if (cacheHelper != null)
                 cacheHelper.DeleteCache();
 
             OnSetDrugRateResonse(success, id, rate, rateItem);
